@@ -1,0 +1,9 @@
+namespace MobileUI
+{
+    public class MyClass
+    {
+        public MyClass()
+        {
+        }
+    }
+}
