@@ -101,6 +101,11 @@ namespace MobileUI.Droid
         partial class JavascriptResult : Java.Lang.Object, IValueCallback
         {
             public string Result;
+
+            public void OnReceiveValue(Java.Lang.Object value)
+            {
+                Result = value?.ToString();
+            }
         }
     }
 

@@ -296,6 +296,38 @@ namespace MobileUI.Droid
         private const int PICK_FILE_REQUEST = 1;
         private Action<int, Android.App.Result, Intent> _resultCallbackvalue;
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomainUnhandledException;
+            SetContentView(Resource.Layout.Main);
+            WebView = FindViewById<WebView>(Resource.Id.webView);
+            customViewContainer = FindViewById<FrameLayout>(Resource.Id.customViewContainer);
+            WebView.Settings.JavaScriptEnabled = true;
+            WebView.SetWebViewClient(new AgentViewClient(this));
+            WebView.SetWebChromeClient(new AgentChromeClient(this));
+            _di = new DownloaderInterface(this);
+            WebView.AddJavascriptInterface(new NavigationInterface(this), "NavigationInterface");
+            WebView.AddJavascriptInterface(new NotificationInterface(this), "NotificationInterface");
+            WebView.AddJavascriptInterface(_di, "DownloaderInterface");
+            if (savedInstanceState != null)
+                WebView.RestoreState(savedInstanceState);
+            else if (AppPreferences.SkipIntro)
+                WebView.LoadUrl(BaseURL);
+            else
+                WebView.LoadUrl("file:///android_asset/intro/index.html");
+        }
+
+        public void ShowSplash()
+        {
+            FindViewById<View>(Resource.Id.splash).Visibility = ViewStates.Visible;
+        }
+
+        public void HideSplash()
+        {
+            FindViewById<View>(Resource.Id.splash).Visibility = ViewStates.Gone;
+        }
+
         protected override void OnResume()
         {
             IsPlayServicesAvailable();

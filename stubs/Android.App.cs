@@ -1,0 +1,224 @@
+// Stand-in for Mono.Android's Android.App: an activity's lifecycle as the host drives it, services,
+// and the notification system, which keeps the channels and notifications the app posts.
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+using StandIn;
+
+namespace Android.App
+{
+    public class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public bool MainLauncher { get; set; }
+        public string Theme { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+    }
+
+    public class ServiceAttribute : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions)
+        {
+            Actions = actions;
+        }
+
+        public string[] Actions { get; }
+    }
+
+    public enum Result
+    {
+        Canceled = 0,
+        Ok = -1
+    }
+
+    public class Activity : Context
+    {
+        View _content;
+
+        public bool IsFinishing { get; private set; }
+
+        public void Finish() => IsFinishing = true;
+
+        public void SetContentView(int layoutResID) => _content = Host.Inflate(this, layoutResID);
+
+        public T FindViewById<T>(int id) where T : View => (T)_content?.Find(id);
+
+        public void StartActivityForResult(Intent intent, int requestCode) => Host.Intents.Add((intent, requestCode));
+
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+
+        protected virtual void OnResume() { }
+
+        protected virtual void OnPause() { }
+
+        protected virtual void OnDestroy() { }
+
+        protected virtual void OnSaveInstanceState(Bundle outState) { }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+
+        public virtual void OnConfigurationChanged(Configuration newConfig) { }
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+
+        // Back finishes the activity, as Activity.onBackPressed does.
+        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
+        {
+            if (keyCode != Keycode.Back)
+                return false;
+            Finish();
+            return true;
+        }
+
+        internal void Create(Bundle savedInstanceState) => OnCreate(savedInstanceState);
+
+        internal void Resume() => OnResume();
+
+        internal void SaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
+
+        internal void ActivityResult(int requestCode, Result resultCode, Intent data) => OnActivityResult(requestCode, resultCode, data);
+    }
+
+    public class Service : Context
+    {
+    }
+
+    // Nothing here is called; the classes give the app's aliases a target.
+    public class AlertDialog : Java.Lang.Object
+    {
+    }
+
+    public class Application : Context
+    {
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        OneShot = 0x40000000
+    }
+
+    public class PendingIntent : Java.Lang.Object
+    {
+        public Intent Intent { get; private set; }
+        public PendingIntentFlags Flags { get; private set; }
+
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
+            new PendingIntent { Intent = intent, Flags = flags };
+    }
+
+    public enum NotificationImportance
+    {
+        Default = 3,
+        High = 4
+    }
+
+    public enum NotificationVisibility
+    {
+        Private = 0,
+        Public = 1
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+            Name = name;
+            Importance = importance;
+        }
+
+        public string Id { get; }
+        public string Name { get; }
+        public NotificationImportance Importance { get; }
+        public bool Vibration { get; private set; }
+        public long[] VibrationPattern { get; private set; }
+        public Android.Net.Uri Sound { get; private set; }
+        public Android.Media.AudioAttributes AudioAttributes { get; private set; }
+        public NotificationVisibility LockscreenVisibility { get; set; }
+
+        public void EnableVibration(bool vibration) => Vibration = vibration;
+
+        public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
+
+        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes)
+        {
+            Sound = sound;
+            AudioAttributes = audioAttributes;
+        }
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        public string ChannelId, Title, Text;
+        public int SmallIcon;
+        public PendingIntent ContentIntent;
+        public Style ContentStyle;
+        public bool OnlyAlertOnce, AutoCancel;
+        public Android.Net.Uri Sound;
+        public long[] Vibrate;
+
+        public class Builder
+        {
+            readonly Notification _notification = new Notification();
+
+            public Builder(Context context, string channelId)
+            {
+                _notification.ChannelId = channelId;
+            }
+
+            Builder Set(Action set)
+            {
+                set();
+                return this;
+            }
+
+            public Builder SetContentIntent(PendingIntent intent) => Set(() => _notification.ContentIntent = intent);
+            public Builder SetContentTitle(string title) => Set(() => _notification.Title = title);
+            public Builder SetContentText(string text) => Set(() => _notification.Text = text);
+            public Builder SetOnlyAlertOnce(bool onlyAlertOnce) => Set(() => _notification.OnlyAlertOnce = onlyAlertOnce);
+            public Builder SetAutoCancel(bool autoCancel) => Set(() => _notification.AutoCancel = autoCancel);
+            public Builder SetStyle(Style style) => Set(() => _notification.ContentStyle = style);
+            public Builder SetSmallIcon(int icon) => Set(() => _notification.SmallIcon = icon);
+            public Builder SetChannelId(string channelId) => Set(() => _notification.ChannelId = channelId);
+            public Builder SetSound(Android.Net.Uri sound) => Set(() => _notification.Sound = sound);
+            public Builder SetVibrate(long[] pattern) => Set(() => _notification.Vibrate = pattern);
+            public Notification Build() => _notification;
+        }
+
+        public abstract class Style : Java.Lang.Object
+        {
+        }
+
+        public class BigTextStyle : Style
+        {
+            public string Text { get; private set; }
+
+            public BigTextStyle BigText(string text)
+            {
+                Text = text;
+                return this;
+            }
+        }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        public Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
+        public Dictionary<int, Notification> Posted { get; } = new Dictionary<int, Notification>();
+
+        public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
+
+        public void DeleteNotificationChannel(string channelId) => Channels.Remove(channelId);
+
+        public void Notify(int id, Notification notification) => Posted[id] = notification;
+    }
+}

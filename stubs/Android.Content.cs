@@ -1,0 +1,295 @@
+// Stand-in for Mono.Android's Android, Android.Content (+PM, Res), Android.OS, Android.Provider and Android.Net:
+// a context that answers from the host's device (SDK level, permissions, network, storage folder) and records what it is asked to start.
+using Android.Content.PM;
+using Android.Net;
+using StandIn;
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string RecordAudio = "android.permission.RECORD_AUDIO";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+        }
+    }
+}
+
+namespace Android.Content
+{
+    public class Context : Java.Lang.Object
+    {
+        public const string ConnectivityService = "connectivity";
+        public const string NotificationService = "notification";
+
+        public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = Host.PackageName };
+
+        public ContentResolver ContentResolver => new ContentResolver();
+
+        public Permission CheckSelfPermission(string permission) =>
+            Host.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
+
+        public Java.Lang.Object GetSystemService(string name) =>
+            name == NotificationService ? Host.Notifications : new ConnectivityManager();
+
+        public void StartActivity(Intent intent) => Host.Intents.Add((intent, -1));
+    }
+
+    [Flags]
+    public enum ActivityFlags
+    {
+        ClearTop = 0x4000000
+    }
+
+    public class Intent : Java.Lang.Object
+    {
+        public const string ActionView = "android.intent.action.VIEW";
+        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
+        public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+        public const string ExtraIntent = "android.intent.extra.INTENT";
+
+        public Intent()
+        {
+        }
+
+        public Intent(string action, Android.Net.Uri uri)
+        {
+            Action = action;
+            Data = uri;
+        }
+
+        public Intent(Context packageContext, Type type)
+        {
+            Component = type;
+        }
+
+        public string Action { get; private set; }
+        public string Type { get; private set; }
+        public Android.Net.Uri Data { get; set; }
+        public Type Component { get; }
+        public ActivityFlags Flags { get; private set; }
+        public List<string> Categories { get; } = new List<string>();
+        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+
+        public static Intent CreateChooser(Intent target, string title)
+        {
+            var chooser = new Intent().SetAction(ActionChooser);
+            chooser.Extras[ExtraIntent] = target;
+            chooser.Extras["android.intent.extra.TITLE"] = title;
+            return chooser;
+        }
+
+        public Intent SetType(string type)
+        {
+            Type = type;
+            return this;
+        }
+
+        public Intent SetAction(string action)
+        {
+            Action = action;
+            return this;
+        }
+
+        public Intent PutExtra(string name, string value)
+        {
+            Extras[name] = value;
+            return this;
+        }
+
+        public Intent AddCategory(string category)
+        {
+            Categories.Add(category);
+            return this;
+        }
+
+        public Intent AddFlags(ActivityFlags flags)
+        {
+            Flags |= flags;
+            return this;
+        }
+    }
+
+    public class ContentValues : Java.Lang.Object
+    {
+        readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+
+        public void Put(string key, string value) => _values[key] = value;
+
+        public string GetAsString(string key) => _values.GetValueOrDefault(key);
+    }
+
+    // The media store keeps its entries in the host; an entry's file is in the storage folder's Download folder.
+    public class ContentResolver : Java.Lang.Object
+    {
+        public Android.Net.Uri Insert(Android.Net.Uri url, ContentValues values)
+        {
+            Host.MediaStore.Add(values);
+            return Android.Net.Uri.Parse(url + "/" + Host.MediaStore.Count);
+        }
+
+        public Stream OpenOutputStream(Android.Net.Uri uri)
+        {
+            var values = Host.MediaStore[int.Parse(uri.ToString().Split('/').Last()) - 1];
+            var name = values.GetAsString(Android.Provider.MediaStore.IMediaColumns.DisplayName);
+            return File.Create(Path.Combine(Host.Folder(Android.OS.Environment.DirectoryDownloads), name));
+        }
+    }
+}
+
+namespace Android.Content.PM
+{
+    public enum Permission
+    {
+        Granted = 0,
+        Denied = -1
+    }
+
+    public enum LaunchMode
+    {
+        SingleInstance = 3
+    }
+
+    [Flags]
+    public enum ConfigChanges
+    {
+        Orientation = 0x80,
+        ScreenSize = 0x400
+    }
+
+    public enum ScreenOrientation
+    {
+    }
+
+    public class ApplicationInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+    }
+}
+
+namespace Android.Content.Res
+{
+    public class Configuration : Java.Lang.Object
+    {
+    }
+}
+
+namespace Android.OS
+{
+    public enum BuildVersionCodes
+    {
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => (BuildVersionCodes)Host.SdkInt;
+        }
+    }
+
+    public class Bundle : Java.Lang.Object
+    {
+        internal Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
+    }
+
+    public static class Environment
+    {
+        public const string DirectoryDownloads = "Download";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(Host.Folder(type));
+    }
+}
+
+namespace Android.Provider
+{
+    public static class MediaStore
+    {
+        public interface IMediaColumns
+        {
+            const string DisplayName = "_display_name";
+            const string Title = "title";
+            const string Size = "_size";
+        }
+
+        public static class MediaColumns
+        {
+            public const string MimeType = "mime_type";
+        }
+
+        public static class Downloads
+        {
+            public static Android.Net.Uri ExternalContentUri => Android.Net.Uri.Parse("content://media/external/downloads");
+        }
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        readonly System.Uri _uri;
+
+        Uri(string uriString)
+        {
+            _uri = new System.Uri(uriString);
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public string Host => _uri.Host;
+
+        public override string ToString() => _uri.OriginalString;
+    }
+
+    public enum ConnectivityType
+    {
+        Mobile = 0,
+        Wifi = 1,
+        Ethernet = 9
+    }
+
+    public enum TransportType
+    {
+        Cellular = 0,
+        Wifi = 1,
+        Ethernet = 3
+    }
+
+    // Answers from the host's network: Host.Network (null when offline) and Host.Roaming.
+    public class ConnectivityManager : Java.Lang.Object
+    {
+        public Network ActiveNetwork => StandIn.Host.Network == null ? null : new Network();
+
+        public NetworkInfo ActiveNetworkInfo => StandIn.Host.Network == null ? null : new NetworkInfo();
+
+        public NetworkCapabilities GetNetworkCapabilities(Network network) => new NetworkCapabilities();
+    }
+
+    public class Network : Java.Lang.Object
+    {
+    }
+
+    public class NetworkCapabilities : Java.Lang.Object
+    {
+        public bool HasTransport(TransportType transportType) => transportType.ToString() == StandIn.Host.Network.ToString();
+    }
+
+    public class NetworkInfo : Java.Lang.Object
+    {
+        public ConnectivityType Type => StandIn.Host.Network.Value;
+
+        public bool IsRoaming => StandIn.Host.Roaming;
+
+        public bool IsConnected => true;
+    }
+}
+
+namespace Android.Net.Http
+{
+    public class SslError : Java.Lang.Object
+    {
+    }
+}

@@ -1,0 +1,177 @@
+// Stand-in for Mono.Android's Android.Views, Android.Widget, Android.Graphics, Android.Media, Android.Util and
+// Android.Runtime: views that keep their state, toasts and log lines recorded in the host, and a media scanner
+// that reports each file back. Nothing is drawn: a bitmap keeps the image's bytes undecoded.
+using Android.Content;
+using StandIn;
+
+namespace Android.Views
+{
+    public enum ViewStates
+    {
+        Visible = 0,
+        Invisible = 4,
+        Gone = 8
+    }
+
+    public enum Keycode
+    {
+        Back = 4
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+    }
+
+    public class View : Java.Lang.Object
+    {
+        public View(Context context)
+        {
+            Context = context;
+        }
+
+        public Context Context { get; }
+        public int Id { get; set; }
+        public ViewStates Visibility { get; set; }
+
+        internal virtual View Find(int id) => Id == id ? this : null;
+    }
+}
+
+namespace Android.Widget
+{
+    using Android.Views;
+
+    public class TextView : View
+    {
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        public string Text { get; set; }
+    }
+
+    public class FrameLayout : View
+    {
+        readonly List<View> _children = new List<View>();
+
+        public FrameLayout(Context context) : base(context)
+        {
+        }
+
+        public int ChildCount => _children.Count;
+
+        public View GetChildAt(int index) => _children[index];
+
+        public void AddView(View child) => _children.Add(child);
+
+        public void RemoveView(View view) => _children.Remove(view);
+
+        internal override View Find(int id) => base.Find(id) ?? _children.Select(c => c.Find(id)).FirstOrDefault(v => v != null);
+    }
+
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1
+    }
+
+    public class Toast : Java.Lang.Object
+    {
+        string _text;
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { _text = text };
+
+        public void Show() => Host.Toasts.Add(_text);
+    }
+}
+
+namespace Android.Graphics
+{
+    public class Bitmap : Java.Lang.Object
+    {
+        public byte[] Data { get; internal set; }
+    }
+
+    public static class BitmapFactory
+    {
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => new Bitmap { Data = data.Skip(offset).Take(length).ToArray() };
+    }
+}
+
+namespace Android.Media
+{
+    public enum AudioContentType
+    {
+        Sonification = 4
+    }
+
+    public enum AudioUsageKind
+    {
+        Alarm = 4
+    }
+
+    public class AudioAttributes : Java.Lang.Object
+    {
+        public AudioContentType ContentType { get; private set; }
+        public AudioUsageKind Usage { get; private set; }
+
+        public class Builder
+        {
+            readonly AudioAttributes _attributes = new AudioAttributes();
+
+            public Builder SetContentType(AudioContentType contentType)
+            {
+                _attributes.ContentType = contentType;
+                return this;
+            }
+
+            public Builder SetUsage(AudioUsageKind usage)
+            {
+                _attributes.Usage = usage;
+                return this;
+            }
+
+            public AudioAttributes Build() => _attributes;
+        }
+    }
+
+    public enum RingtoneType
+    {
+        Notification = 2
+    }
+
+    public static class RingtoneManager
+    {
+        public static Android.Net.Uri GetDefaultUri(RingtoneType type) =>
+            Android.Net.Uri.Parse("content://settings/system/" + type.ToString().ToLowerInvariant() + "_sound");
+    }
+
+    public class MediaScannerConnection : Java.Lang.Object
+    {
+        public interface IOnScanCompletedListener
+        {
+            void OnScanCompleted(string path, Android.Net.Uri uri);
+        }
+
+        public static void ScanFile(Context context, string[] paths, string[] mimeTypes, IOnScanCompletedListener callback)
+        {
+            foreach (var path in paths)
+                callback?.OnScanCompleted(path, Android.Net.Uri.Parse("file://" + path));
+        }
+    }
+}
+
+namespace Android.Util
+{
+    public static class Log
+    {
+        public static void Debug(string tag, string msg) => Host.Logs.Add("D/" + tag + ": " + msg);
+    }
+}
+
+namespace Android.Runtime
+{
+    public class GeneratedEnumAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,224 @@
+// Stand-in for Mono.Android's Android.Webkit: a WebView that keeps its URL, history and JavaScript interfaces and
+// runs its client's page callbacks. It fetches nothing: an asset is found in the app's Assets folder, a missing one is
+// reported as an error, and any other page's errors are the host's to deliver.
+using Android.Content;
+using Android.Content.PM;
+using Android.Graphics;
+using Android.Net.Http;
+using Android.OS;
+using Android.Views;
+using StandIn;
+
+namespace Android.Webkit
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    public class JavascriptInterfaceAttribute : Attribute
+    {
+    }
+
+    public class WebSettings : Java.Lang.Object
+    {
+        public bool JavaScriptEnabled { get; set; }
+    }
+
+    public class WebView : View
+    {
+        const string AssetPrefix = "file:///android_asset/";
+        int _index = -1;
+
+        public WebView(Context context) : base(context)
+        {
+        }
+
+        public WebSettings Settings { get; } = new WebSettings();
+        public WebViewClient WebViewClient { get; private set; } = new WebViewClient();
+        public WebChromeClient WebChromeClient { get; private set; } = new WebChromeClient();
+        public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
+        public List<string> History { get; } = new List<string>();
+        public string Url => _index < 0 ? null : History[_index];
+
+        public void SetWebViewClient(WebViewClient client) => WebViewClient = client;
+
+        public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+
+        public void AddJavascriptInterface(Java.Lang.Object obj, string name) => JavascriptInterfaces[name] = obj;
+
+        // The host has one thread: a posted action runs at once.
+        public bool Post(Action action)
+        {
+            action();
+            return true;
+        }
+
+        public void LoadUrl(string url)
+        {
+            History.RemoveRange(_index + 1, History.Count - _index - 1);
+            History.Add(url);
+            _index++;
+            Load();
+        }
+
+        public bool CanGoBack() => _index > 0;
+
+        public void GoBack()
+        {
+            _index--;
+            Load();
+        }
+
+        public void SaveState(Bundle outState)
+        {
+            outState.Values["WebView.History"] = History.ToList();
+            outState.Values["WebView.Index"] = _index;
+        }
+
+        public void RestoreState(Bundle inState)
+        {
+            History.AddRange((List<string>)inState.Values["WebView.History"]);
+            _index = (int)inState.Values["WebView.Index"];
+            Load();
+        }
+
+        void Load()
+        {
+            WebViewClient.OnPageStarted(this, Url, null);
+            if (Url.StartsWith(AssetPrefix) && !File.Exists(Path.Combine(AppContext.BaseDirectory, "Assets", Url.Substring(AssetPrefix.Length))))
+                WebViewClient.OnReceivedError(this, new WebResourceRequest(Url), new WebResourceError("net::ERR_FILE_NOT_FOUND"));
+            else
+                WebViewClient.OnPageFinished(this, Url);
+        }
+    }
+
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
+
+        public virtual void OnPageStarted(WebView view, string url, Bitmap favicon) { }
+
+        public virtual void OnPageFinished(WebView view, string url) { }
+
+        public virtual void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error) { }
+
+        public virtual void OnReceivedHttpError(WebView view, IWebResourceRequest request, WebResourceResponse errorResponse) { }
+
+        public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, SslError error) { }
+    }
+
+    public class WebChromeClient : Java.Lang.Object
+    {
+        public interface ICustomViewCallback
+        {
+            void OnCustomViewHidden();
+        }
+
+        public class FileChooserParams : Java.Lang.Object
+        {
+            readonly string[] _acceptTypes;
+
+            public FileChooserParams(params string[] acceptTypes)
+            {
+                _acceptTypes = acceptTypes;
+            }
+
+            public string[] GetAcceptTypes() => _acceptTypes;
+
+            public static Android.Net.Uri[] ParseResult(int resultCode, Intent data) =>
+                resultCode == (int)Android.App.Result.Ok && data?.Data != null ? new[] { data.Data } : null;
+        }
+
+        public virtual void OnPermissionRequest(PermissionRequest request) { }
+
+        [Obsolete]
+        public virtual void OnShowCustomView(View view, ScreenOrientation requestedOrientation, ICustomViewCallback callback) { }
+
+        public virtual void OnShowCustomView(View view, ICustomViewCallback callback) { }
+
+        public virtual void OnHideCustomView() { }
+
+        public virtual bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams) => false;
+    }
+
+    public interface IValueCallback
+    {
+        void OnReceiveValue(Java.Lang.Object value);
+    }
+
+    // A page's request for a device resource; it keeps the app's answer.
+    public class PermissionRequest : Java.Lang.Object
+    {
+        public const string ResourceAudioCapture = "android.webkit.resource.AUDIO_CAPTURE";
+        readonly string[] _resources;
+
+        public PermissionRequest(params string[] resources)
+        {
+            _resources = resources;
+        }
+
+        public string[] Granted { get; private set; }
+        public bool Denied { get; private set; }
+
+        public string[] GetResources() => _resources;
+
+        public void Grant(string[] resources) => Granted = resources;
+
+        public void Deny() => Denied = true;
+    }
+
+    public interface IWebResourceRequest
+    {
+        Android.Net.Uri Url { get; }
+    }
+
+    public class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
+    {
+        public WebResourceRequest(string url)
+        {
+            Url = Android.Net.Uri.Parse(url);
+        }
+
+        public Android.Net.Uri Url { get; }
+    }
+
+    public class WebResourceError : Java.Lang.Object
+    {
+        public WebResourceError(string description)
+        {
+            DescriptionFormatted = description;
+        }
+
+        public string DescriptionFormatted { get; }
+    }
+
+    public class WebResourceResponse : Java.Lang.Object
+    {
+        public WebResourceResponse(string reasonPhrase)
+        {
+            ReasonPhrase = reasonPhrase;
+        }
+
+        public string ReasonPhrase { get; }
+    }
+
+    public class SslErrorHandler : Java.Lang.Object
+    {
+    }
+
+    // Cookies are kept in the host by site and name.
+    public class CookieManager : Java.Lang.Object
+    {
+        public static CookieManager Instance { get; } = new CookieManager();
+
+        public void SetCookie(string url, string value)
+        {
+            var pair = value.Split(';')[0].Trim().Split('=', 2);
+            Host.Cookies[(new System.Uri(url).Host, pair[0])] = pair[1];
+        }
+
+        public string GetCookie(string url)
+        {
+            var site = new System.Uri(url).Host;
+            var cookies = Host.Cookies.Where(c => c.Key.Site == site).Select(c => c.Key.Name + "=" + c.Value).ToList();
+            return cookies.Count == 0 ? null : string.Join("; ", cookies);
+        }
+    }
+}
