@@ -11,11 +11,10 @@ namespace Android.App
 {
     public class ActivityAttribute : Attribute
     {
-        public string Label { get; set; }
-        public bool MainLauncher { get; set; }
-        public string Theme { get; set; }
-        public LaunchMode LaunchMode { get; set; }
-        public ConfigChanges ConfigurationChanges { get; set; }
+        public string Label, Theme;
+        public bool MainLauncher;
+        public LaunchMode LaunchMode;
+        public ConfigChanges ConfigurationChanges;
     }
 
     public class ServiceAttribute : Attribute
@@ -23,14 +22,9 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class IntentFilterAttribute : Attribute
+    public class IntentFilterAttribute(string[] actions) : Attribute
     {
-        public IntentFilterAttribute(string[] actions)
-        {
-            Actions = actions;
-        }
-
-        public string[] Actions { get; }
+        public string[] Actions = actions;
     }
 
     public enum Result
@@ -108,11 +102,10 @@ namespace Android.App
 
     public class PendingIntent : Java.Lang.Object
     {
-        public Intent Intent { get; private set; }
-        public PendingIntentFlags Flags { get; private set; }
+        public Intent Intent;
+        public PendingIntentFlags Flags;
 
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-            new PendingIntent { Intent = intent, Flags = flags };
+        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new() { Intent = intent, Flags = flags };
     }
 
     public enum NotificationImportance
@@ -127,23 +120,15 @@ namespace Android.App
         Public = 1
     }
 
-    public class NotificationChannel : Java.Lang.Object
+    public class NotificationChannel(string id, string name, NotificationImportance importance) : Java.Lang.Object
     {
-        public NotificationChannel(string id, string name, NotificationImportance importance)
-        {
-            Id = id;
-            Name = name;
-            Importance = importance;
-        }
-
-        public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public bool Vibration { get; private set; }
-        public long[] VibrationPattern { get; private set; }
-        public Android.Net.Uri Sound { get; private set; }
-        public Android.Media.AudioAttributes AudioAttributes { get; private set; }
-        public NotificationVisibility LockscreenVisibility { get; set; }
+        public string Id = id, Name = name;
+        public NotificationImportance Importance = importance;
+        public bool Vibration;
+        public long[] VibrationPattern;
+        public Android.Net.Uri Sound;
+        public Android.Media.AudioAttributes AudioAttributes;
+        public NotificationVisibility LockscreenVisibility;
 
         public void EnableVibration(bool vibration) => Vibration = vibration;
 
@@ -168,7 +153,7 @@ namespace Android.App
 
         public class Builder
         {
-            readonly Notification _notification = new Notification();
+            readonly Notification _notification = new();
 
             public Builder(Context context, string channelId)
             {
@@ -200,7 +185,7 @@ namespace Android.App
 
         public class BigTextStyle : Style
         {
-            public string Text { get; private set; }
+            public string Text;
 
             public BigTextStyle BigText(string text)
             {
@@ -212,8 +197,8 @@ namespace Android.App
 
     public class NotificationManager : Java.Lang.Object
     {
-        public Dictionary<string, NotificationChannel> Channels { get; } = new Dictionary<string, NotificationChannel>();
-        public Dictionary<int, Notification> Posted { get; } = new Dictionary<int, Notification>();
+        public Dictionary<string, NotificationChannel> Channels = new();
+        public Dictionary<int, Notification> Posted = new();
 
         public void CreateNotificationChannel(NotificationChannel channel) => Channels[channel.Id] = channel;
 

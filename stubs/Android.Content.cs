@@ -23,9 +23,9 @@ namespace Android.Content
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
 
-        public ApplicationInfo ApplicationInfo => new ApplicationInfo { PackageName = Host.PackageName };
+        public ApplicationInfo ApplicationInfo => new() { PackageName = Host.PackageName };
 
-        public ContentResolver ContentResolver => new ContentResolver();
+        public ContentResolver ContentResolver => new();
 
         public Permission CheckSelfPermission(string permission) =>
             Host.Granted.Contains(permission) ? Permission.Granted : Permission.Denied;
@@ -46,9 +46,14 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string ExtraIntent = "android.intent.extra.INTENT";
+        public string Action, Type;
+        public Android.Net.Uri Data;
+        public Type Component;
+        public ActivityFlags Flags;
+        public List<string> Categories = new();
+        public Dictionary<string, object> Extras = new();
 
         public Intent()
         {
@@ -65,56 +70,25 @@ namespace Android.Content
             Component = type;
         }
 
-        public string Action { get; private set; }
-        public string Type { get; private set; }
-        public Android.Net.Uri Data { get; set; }
-        public Type Component { get; }
-        public ActivityFlags Flags { get; private set; }
-        public List<string> Categories { get; } = new List<string>();
-        public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
+        public static Intent CreateChooser(Intent target, string title) =>
+            new() { Action = "android.intent.action.CHOOSER", Extras = { [ExtraIntent] = target } };
 
-        public static Intent CreateChooser(Intent target, string title)
+        Intent Set(Action set)
         {
-            var chooser = new Intent().SetAction(ActionChooser);
-            chooser.Extras[ExtraIntent] = target;
-            chooser.Extras["android.intent.extra.TITLE"] = title;
-            return chooser;
-        }
-
-        public Intent SetType(string type)
-        {
-            Type = type;
+            set();
             return this;
         }
 
-        public Intent SetAction(string action)
-        {
-            Action = action;
-            return this;
-        }
-
-        public Intent PutExtra(string name, string value)
-        {
-            Extras[name] = value;
-            return this;
-        }
-
-        public Intent AddCategory(string category)
-        {
-            Categories.Add(category);
-            return this;
-        }
-
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent SetType(string type) => Set(() => Type = type);
+        public Intent SetAction(string action) => Set(() => Action = action);
+        public Intent PutExtra(string name, string value) => Set(() => Extras[name] = value);
+        public Intent AddCategory(string category) => Set(() => Categories.Add(category));
+        public Intent AddFlags(ActivityFlags flags) => Set(() => Flags |= flags);
     }
 
     public class ContentValues : Java.Lang.Object
     {
-        readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+        readonly Dictionary<string, string> _values = new();
 
         public void Put(string key, string value) => _values[key] = value;
 
@@ -165,7 +139,7 @@ namespace Android.Content.PM
 
     public class ApplicationInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
+        public string PackageName;
     }
 }
 
@@ -192,7 +166,7 @@ namespace Android.OS
 
     public class Bundle : Java.Lang.Object
     {
-        internal Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
+        internal Dictionary<string, object> Values = new();
     }
 
     public static class Environment
@@ -265,7 +239,7 @@ namespace Android.Net
 
         public NetworkInfo ActiveNetworkInfo => StandIn.Host.Network == null ? null : new NetworkInfo();
 
-        public NetworkCapabilities GetNetworkCapabilities(Network network) => new NetworkCapabilities();
+        public NetworkCapabilities GetNetworkCapabilities(Network network) => new();
     }
 
     public class Network : Java.Lang.Object

@@ -22,16 +22,11 @@ namespace Android.Views
     {
     }
 
-    public class View : Java.Lang.Object
+    public class View(Context context) : Java.Lang.Object
     {
-        public View(Context context)
-        {
-            Context = context;
-        }
-
-        public Context Context { get; }
-        public int Id { get; set; }
-        public ViewStates Visibility { get; set; }
+        public Context Context = context;
+        public int Id;
+        public ViewStates Visibility;
 
         internal virtual View Find(int id) => Id == id ? this : null;
     }
@@ -41,22 +36,14 @@ namespace Android.Widget
 {
     using Android.Views;
 
-    public class TextView : View
+    public class TextView(Context context) : View(context)
     {
-        public TextView(Context context) : base(context)
-        {
-        }
-
-        public string Text { get; set; }
+        public string Text;
     }
 
-    public class FrameLayout : View
+    public class FrameLayout(Context context) : View(context)
     {
-        readonly List<View> _children = new List<View>();
-
-        public FrameLayout(Context context) : base(context)
-        {
-        }
+        readonly List<View> _children = new();
 
         public int ChildCount => _children.Count;
 
@@ -79,7 +66,7 @@ namespace Android.Widget
     {
         string _text;
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { _text = text };
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new() { _text = text };
 
         public void Show() => Host.Toasts.Add(_text);
     }
@@ -89,12 +76,12 @@ namespace Android.Graphics
 {
     public class Bitmap : Java.Lang.Object
     {
-        public byte[] Data { get; internal set; }
+        public byte[] Data;
     }
 
     public static class BitmapFactory
     {
-        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => new Bitmap { Data = data.Skip(offset).Take(length).ToArray() };
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length) => new() { Data = data.Skip(offset).Take(length).ToArray() };
     }
 }
 
@@ -112,22 +99,19 @@ namespace Android.Media
 
     public class AudioAttributes : Java.Lang.Object
     {
-        public AudioContentType ContentType { get; private set; }
-        public AudioUsageKind Usage { get; private set; }
+        public AudioContentType ContentType;
+        public AudioUsageKind Usage;
 
         public class Builder
         {
-            readonly AudioAttributes _attributes = new AudioAttributes();
+            readonly AudioAttributes _attributes = new();
 
-            public Builder SetContentType(AudioContentType contentType)
-            {
-                _attributes.ContentType = contentType;
-                return this;
-            }
+            public Builder SetContentType(AudioContentType contentType) => Set(() => _attributes.ContentType = contentType);
+            public Builder SetUsage(AudioUsageKind usage) => Set(() => _attributes.Usage = usage);
 
-            public Builder SetUsage(AudioUsageKind usage)
+            Builder Set(Action set)
             {
-                _attributes.Usage = usage;
+                set();
                 return this;
             }
 

@@ -18,7 +18,7 @@ namespace Android.Webkit
 
     public class WebSettings : Java.Lang.Object
     {
-        public bool JavaScriptEnabled { get; set; }
+        public bool JavaScriptEnabled;
     }
 
     public class WebView : View
@@ -30,11 +30,11 @@ namespace Android.Webkit
         {
         }
 
-        public WebSettings Settings { get; } = new WebSettings();
-        public WebViewClient WebViewClient { get; private set; } = new WebViewClient();
-        public WebChromeClient WebChromeClient { get; private set; } = new WebChromeClient();
-        public Dictionary<string, Java.Lang.Object> JavascriptInterfaces { get; } = new Dictionary<string, Java.Lang.Object>();
-        public List<string> History { get; } = new List<string>();
+        public WebSettings Settings = new();
+        public WebViewClient WebViewClient = new();
+        public WebChromeClient WebChromeClient = new();
+        public Dictionary<string, Java.Lang.Object> JavascriptInterfaces = new();
+        public List<string> History = new();
         public string Url => _index < 0 ? null : History[_index];
 
         public void SetWebViewClient(WebViewClient client) => WebViewClient = client;
@@ -111,16 +111,9 @@ namespace Android.Webkit
             void OnCustomViewHidden();
         }
 
-        public class FileChooserParams : Java.Lang.Object
+        public class FileChooserParams(params string[] acceptTypes) : Java.Lang.Object
         {
-            readonly string[] _acceptTypes;
-
-            public FileChooserParams(params string[] acceptTypes)
-            {
-                _acceptTypes = acceptTypes;
-            }
-
-            public string[] GetAcceptTypes() => _acceptTypes;
+            public string[] GetAcceptTypes() => acceptTypes;
 
             public static Android.Net.Uri[] ParseResult(int resultCode, Intent data) =>
                 resultCode == (int)Android.App.Result.Ok && data?.Data != null ? new[] { data.Data } : null;
@@ -144,20 +137,13 @@ namespace Android.Webkit
     }
 
     // A page's request for a device resource; it keeps the app's answer.
-    public class PermissionRequest : Java.Lang.Object
+    public class PermissionRequest(params string[] resources) : Java.Lang.Object
     {
         public const string ResourceAudioCapture = "android.webkit.resource.AUDIO_CAPTURE";
-        readonly string[] _resources;
+        public string[] Granted;
+        public bool Denied;
 
-        public PermissionRequest(params string[] resources)
-        {
-            _resources = resources;
-        }
-
-        public string[] Granted { get; private set; }
-        public bool Denied { get; private set; }
-
-        public string[] GetResources() => _resources;
+        public string[] GetResources() => resources;
 
         public void Grant(string[] resources) => Granted = resources;
 
@@ -169,34 +155,19 @@ namespace Android.Webkit
         Android.Net.Uri Url { get; }
     }
 
-    public class WebResourceRequest : Java.Lang.Object, IWebResourceRequest
+    public class WebResourceRequest(string url) : Java.Lang.Object, IWebResourceRequest
     {
-        public WebResourceRequest(string url)
-        {
-            Url = Android.Net.Uri.Parse(url);
-        }
-
-        public Android.Net.Uri Url { get; }
+        public Android.Net.Uri Url { get; } = Android.Net.Uri.Parse(url);
     }
 
-    public class WebResourceError : Java.Lang.Object
+    public class WebResourceError(string description) : Java.Lang.Object
     {
-        public WebResourceError(string description)
-        {
-            DescriptionFormatted = description;
-        }
-
-        public string DescriptionFormatted { get; }
+        public string DescriptionFormatted = description;
     }
 
-    public class WebResourceResponse : Java.Lang.Object
+    public class WebResourceResponse(string reasonPhrase) : Java.Lang.Object
     {
-        public WebResourceResponse(string reasonPhrase)
-        {
-            ReasonPhrase = reasonPhrase;
-        }
-
-        public string ReasonPhrase { get; }
+        public string ReasonPhrase = reasonPhrase;
     }
 
     public class SslErrorHandler : Java.Lang.Object
@@ -206,7 +177,7 @@ namespace Android.Webkit
     // Cookies are kept in the host by site and name.
     public class CookieManager : Java.Lang.Object
     {
-        public static CookieManager Instance { get; } = new CookieManager();
+        public static CookieManager Instance = new();
 
         public void SetCookie(string url, string value)
         {

@@ -9,30 +9,15 @@ namespace Firebase.Messaging
         public virtual void OnMessageReceived(RemoteMessage message) { }
     }
 
-    public class RemoteMessage : Java.Lang.Object
+    public class RemoteMessage(IDictionary<string, string> data, RemoteMessage.Notification notification = null) : Java.Lang.Object
     {
-        readonly Notification _notification;
+        public IDictionary<string, string> Data = data;
 
-        public RemoteMessage(IDictionary<string, string> data, Notification notification = null)
+        public Notification GetNotification() => notification;
+
+        public class Notification(string title, string body)
         {
-            Data = data;
-            _notification = notification;
-        }
-
-        public IDictionary<string, string> Data { get; }
-
-        public Notification GetNotification() => _notification;
-
-        public class Notification
-        {
-            public Notification(string title, string body)
-            {
-                Title = title;
-                Body = body;
-            }
-
-            public string Title { get; }
-            public string Body { get; }
+            public string Title = title, Body = body;
         }
     }
 }

@@ -24,22 +24,19 @@ namespace StandIn
         }
 
         // The device.
-        public static int SdkInt { get; set; }
-        public static string Storage { get; private set; }
-        public static HashSet<string> Granted { get; private set; }
-        public static HashSet<string> Rationale { get; private set; }
-        public static ConnectivityType? Network { get; set; }
-        public static bool Roaming { get; set; }
-        public static int PlayServices { get; set; }
-        internal static Dictionary<(string Site, string Name), string> Cookies { get; private set; }
+        public static int SdkInt, PlayServices;
+        public static string Storage;
+        public static HashSet<string> Granted, Rationale;
+        public static ConnectivityType? Network;
+        public static bool Roaming;
+        internal static Dictionary<(string Site, string Name), string> Cookies;
 
         // What the app did.
-        public static List<(Intent Intent, int RequestCode)> Intents { get; private set; }
-        public static List<(Activity Activity, string[] Permissions, int RequestCode)> PermissionRequests { get; private set; }
-        public static List<string> Toasts { get; private set; }
-        public static List<string> Logs { get; private set; }
-        public static NotificationManager Notifications { get; private set; }
-        public static List<ContentValues> MediaStore { get; private set; }
+        public static List<(Intent Intent, int RequestCode)> Intents;
+        public static List<(Activity Activity, string[] Permissions, int RequestCode)> PermissionRequests;
+        public static List<string> Toasts, Logs;
+        public static NotificationManager Notifications;
+        public static List<ContentValues> MediaStore;
 
         public static string PackageName =>
             XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Properties", "AndroidManifest.xml")).Root.Attribute("package").Value;
@@ -48,19 +45,9 @@ namespace StandIn
         public static void Reset(string storage)
         {
             Storage = Directory.CreateDirectory(storage).FullName;
-            SdkInt = 34;
-            Granted = new HashSet<string>();
-            Rationale = new HashSet<string>();
-            Network = ConnectivityType.Wifi;
-            Roaming = false;
-            PlayServices = 0;
-            Cookies = new Dictionary<(string Site, string Name), string>();
-            Intents = new List<(Intent Intent, int RequestCode)>();
-            PermissionRequests = new List<(Activity Activity, string[] Permissions, int RequestCode)>();
-            Toasts = new List<string>();
-            Logs = new List<string>();
-            Notifications = new NotificationManager();
-            MediaStore = new List<ContentValues>();
+            (SdkInt, PlayServices, Network, Roaming) = (34, 0, ConnectivityType.Wifi, false);
+            (Granted, Rationale, Cookies) = (new(), new(), new());
+            (Intents, PermissionRequests, Toasts, Logs, Notifications, MediaStore) = (new(), new(), new(), new(), new(), new());
         }
 
         public static T Start<T>(Bundle savedInstanceState = null) where T : Activity, new()

@@ -12,14 +12,9 @@ namespace Java.Lang
 
 namespace Java.IO
 {
-    public class File : Java.Lang.Object
+    public class File(string path) : Java.Lang.Object
     {
-        public File(string path)
-        {
-            AbsolutePath = path;
-        }
-
-        public string AbsolutePath { get; }
+        public string AbsolutePath = path;
     }
 }
 

@@ -8,18 +8,15 @@ namespace Android.Gms.Common
     {
         public const int Success = 0;
         public const int ServiceMissing = 1;
-        public const int ServiceVersionUpdateRequired = 2;
-        public const int ServiceDisabled = 3;
-        public const int ServiceInvalid = 9;
     }
 
     public class GoogleApiAvailability : Java.Lang.Object
     {
-        public static GoogleApiAvailability Instance { get; } = new GoogleApiAvailability();
+        public static GoogleApiAvailability Instance = new();
 
         public int IsGooglePlayServicesAvailable(Android.Content.Context context) => Host.PlayServices;
 
-        public bool IsUserResolvableError(int errorCode) =>
-            errorCode is ConnectionResult.ServiceMissing or ConnectionResult.ServiceVersionUpdateRequired or ConnectionResult.ServiceDisabled or ConnectionResult.ServiceInvalid;
+        // Missing, out of date, disabled or invalid: the user can fix these.
+        public bool IsUserResolvableError(int errorCode) => errorCode is 1 or 2 or 3 or 9;
     }
 }

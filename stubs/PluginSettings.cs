@@ -19,7 +19,7 @@ namespace Plugin.Settings
 {
     public static class CrossSettings
     {
-        public static ISettings Current { get; } = new FileSettings();
+        public static ISettings Current = new FileSettings();
     }
 
     class FileSettings : ISettings
@@ -27,7 +27,7 @@ namespace Plugin.Settings
         static string FilePath => Path.Combine(Host.Storage, "settings.json");
 
         static Dictionary<string, string> Read() =>
-            File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+            File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new();
 
         static bool Write(string key, string value)
         {

@@ -23,16 +23,13 @@ namespace Android.Support.V4.App
 
     public static class NotificationCompat
     {
-        public class Builder : Notification.Builder
+        public class Builder(Context context, string channelId) : Notification.Builder(context, channelId)
         {
-            public Builder(Context context, string channelId) : base(context, channelId)
-            {
-            }
         }
 
         public class BigPictureStyle : Notification.Style
         {
-            public Bitmap Picture { get; private set; }
+            public Bitmap Picture;
 
             public BigPictureStyle BigPicture(Bitmap picture)
             {
