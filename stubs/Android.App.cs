@@ -6,6 +6,7 @@ using Android.Content.Res;
 using Android.OS;
 using Android.Views;
 using StandIn;
+using Uri = Android.Net.Uri;
 
 namespace Android.App
 {
@@ -86,7 +87,7 @@ namespace Android.App
     }
 
     // Nothing here is called; the classes give the app's aliases a target.
-    public class AlertDialog : Java.Lang.Object
+    public class AlertDialog
     {
     }
 
@@ -100,7 +101,7 @@ namespace Android.App
         OneShot = 0x40000000
     }
 
-    public class PendingIntent : Java.Lang.Object
+    public class PendingIntent
     {
         public Intent Intent;
         public PendingIntentFlags Flags;
@@ -120,13 +121,13 @@ namespace Android.App
         Public = 1
     }
 
-    public class NotificationChannel(string id, string name, NotificationImportance importance) : Java.Lang.Object
+    public class NotificationChannel(string id, string name, NotificationImportance importance)
     {
         public string Id = id, Name = name;
         public NotificationImportance Importance = importance;
         public bool Vibration;
         public long[] VibrationPattern;
-        public Android.Net.Uri Sound;
+        public Uri Sound;
         public Android.Media.AudioAttributes AudioAttributes;
         public NotificationVisibility LockscreenVisibility;
 
@@ -134,21 +135,20 @@ namespace Android.App
 
         public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
 
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes)
+        public void SetSound(Uri sound, Android.Media.AudioAttributes audioAttributes)
         {
             Sound = sound;
             AudioAttributes = audioAttributes;
         }
     }
 
-    public class Notification : Java.Lang.Object
+    public class Notification
     {
         public string ChannelId, Title, Text;
         public int SmallIcon;
         public PendingIntent ContentIntent;
         public Style ContentStyle;
-        public bool OnlyAlertOnce, AutoCancel;
-        public Android.Net.Uri Sound;
+        public Uri Sound;
         public long[] Vibrate;
 
         public class Builder
@@ -169,17 +169,17 @@ namespace Android.App
             public Builder SetContentIntent(PendingIntent intent) => Set(() => _notification.ContentIntent = intent);
             public Builder SetContentTitle(string title) => Set(() => _notification.Title = title);
             public Builder SetContentText(string text) => Set(() => _notification.Text = text);
-            public Builder SetOnlyAlertOnce(bool onlyAlertOnce) => Set(() => _notification.OnlyAlertOnce = onlyAlertOnce);
-            public Builder SetAutoCancel(bool autoCancel) => Set(() => _notification.AutoCancel = autoCancel);
+            public Builder SetOnlyAlertOnce(bool onlyAlertOnce) => this;
+            public Builder SetAutoCancel(bool autoCancel) => this;
             public Builder SetStyle(Style style) => Set(() => _notification.ContentStyle = style);
             public Builder SetSmallIcon(int icon) => Set(() => _notification.SmallIcon = icon);
             public Builder SetChannelId(string channelId) => Set(() => _notification.ChannelId = channelId);
-            public Builder SetSound(Android.Net.Uri sound) => Set(() => _notification.Sound = sound);
+            public Builder SetSound(Uri sound) => Set(() => _notification.Sound = sound);
             public Builder SetVibrate(long[] pattern) => Set(() => _notification.Vibrate = pattern);
             public Notification Build() => _notification;
         }
 
-        public abstract class Style : Java.Lang.Object
+        public abstract class Style
         {
         }
 

@@ -18,7 +18,7 @@ namespace Android
 
 namespace Android.Content
 {
-    public class Context : Java.Lang.Object
+    public class Context
     {
         public const string ConnectivityService = "connectivity";
         public const string NotificationService = "notification";
@@ -42,7 +42,7 @@ namespace Android.Content
         ClearTop = 0x4000000
     }
 
-    public class Intent : Java.Lang.Object
+    public class Intent
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
@@ -86,7 +86,7 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) => Set(() => Flags |= flags);
     }
 
-    public class ContentValues : Java.Lang.Object
+    public class ContentValues
     {
         readonly Dictionary<string, string> _values = new();
 
@@ -96,7 +96,7 @@ namespace Android.Content
     }
 
     // The media store keeps its entries in the host; an entry's file is in the storage folder's Download folder.
-    public class ContentResolver : Java.Lang.Object
+    public class ContentResolver
     {
         public Android.Net.Uri Insert(Android.Net.Uri url, ContentValues values)
         {
@@ -137,7 +137,7 @@ namespace Android.Content.PM
     {
     }
 
-    public class ApplicationInfo : Java.Lang.Object
+    public class ApplicationInfo
     {
         public string PackageName;
     }
@@ -145,7 +145,7 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
-    public class Configuration : Java.Lang.Object
+    public class Configuration
     {
     }
 }
@@ -164,7 +164,7 @@ namespace Android.OS
         }
     }
 
-    public class Bundle : Java.Lang.Object
+    public class Bundle
     {
         internal Dictionary<string, object> Values = new();
     }
@@ -242,16 +242,16 @@ namespace Android.Net
         public NetworkCapabilities GetNetworkCapabilities(Network network) => new();
     }
 
-    public class Network : Java.Lang.Object
+    public class Network
     {
     }
 
-    public class NetworkCapabilities : Java.Lang.Object
+    public class NetworkCapabilities
     {
         public bool HasTransport(TransportType transportType) => transportType.ToString() == StandIn.Host.Network.ToString();
     }
 
-    public class NetworkInfo : Java.Lang.Object
+    public class NetworkInfo
     {
         public ConnectivityType Type => StandIn.Host.Network.Value;
 
@@ -263,7 +263,7 @@ namespace Android.Net
 
 namespace Android.Net.Http
 {
-    public class SslError : Java.Lang.Object
+    public class SslError
     {
     }
 }

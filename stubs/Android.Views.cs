@@ -9,7 +9,6 @@ namespace Android.Views
     public enum ViewStates
     {
         Visible = 0,
-        Invisible = 4,
         Gone = 8
     }
 
@@ -18,11 +17,11 @@ namespace Android.Views
         Back = 4
     }
 
-    public class KeyEvent : Java.Lang.Object
+    public class KeyEvent
     {
     }
 
-    public class View(Context context) : Java.Lang.Object
+    public class View(Context context)
     {
         public Context Context = context;
         public int Id;
@@ -62,7 +61,7 @@ namespace Android.Widget
         Long = 1
     }
 
-    public class Toast : Java.Lang.Object
+    public class Toast
     {
         string _text;
 
@@ -74,7 +73,7 @@ namespace Android.Widget
 
 namespace Android.Graphics
 {
-    public class Bitmap : Java.Lang.Object
+    public class Bitmap
     {
         public byte[] Data;
     }
@@ -97,7 +96,7 @@ namespace Android.Media
         Alarm = 4
     }
 
-    public class AudioAttributes : Java.Lang.Object
+    public class AudioAttributes
     {
         public AudioContentType ContentType;
         public AudioUsageKind Usage;
@@ -130,7 +129,7 @@ namespace Android.Media
             Android.Net.Uri.Parse("content://settings/system/" + type.ToString().ToLowerInvariant() + "_sound");
     }
 
-    public class MediaScannerConnection : Java.Lang.Object
+    public class MediaScannerConnection
     {
         public interface IOnScanCompletedListener
         {

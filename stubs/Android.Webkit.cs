@@ -16,7 +16,7 @@ namespace Android.Webkit
     {
     }
 
-    public class WebSettings : Java.Lang.Object
+    public class WebSettings
     {
         public bool JavaScriptEnabled;
     }
@@ -89,7 +89,7 @@ namespace Android.Webkit
         }
     }
 
-    public class WebViewClient : Java.Lang.Object
+    public class WebViewClient
     {
         public virtual bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest request) => false;
 
@@ -104,14 +104,14 @@ namespace Android.Webkit
         public virtual void OnReceivedSslError(WebView view, SslErrorHandler handler, SslError error) { }
     }
 
-    public class WebChromeClient : Java.Lang.Object
+    public class WebChromeClient
     {
         public interface ICustomViewCallback
         {
             void OnCustomViewHidden();
         }
 
-        public class FileChooserParams(params string[] acceptTypes) : Java.Lang.Object
+        public class FileChooserParams(params string[] acceptTypes)
         {
             public string[] GetAcceptTypes() => acceptTypes;
 
@@ -137,7 +137,7 @@ namespace Android.Webkit
     }
 
     // A page's request for a device resource; it keeps the app's answer.
-    public class PermissionRequest(params string[] resources) : Java.Lang.Object
+    public class PermissionRequest(params string[] resources)
     {
         public const string ResourceAudioCapture = "android.webkit.resource.AUDIO_CAPTURE";
         public string[] Granted;
@@ -155,27 +155,27 @@ namespace Android.Webkit
         Android.Net.Uri Url { get; }
     }
 
-    public class WebResourceRequest(string url) : Java.Lang.Object, IWebResourceRequest
+    public class WebResourceRequest(string url) : IWebResourceRequest
     {
         public Android.Net.Uri Url { get; } = Android.Net.Uri.Parse(url);
     }
 
-    public class WebResourceError(string description) : Java.Lang.Object
+    public class WebResourceError(string description)
     {
         public string DescriptionFormatted = description;
     }
 
-    public class WebResourceResponse(string reasonPhrase) : Java.Lang.Object
+    public class WebResourceResponse(string reasonPhrase)
     {
         public string ReasonPhrase = reasonPhrase;
     }
 
-    public class SslErrorHandler : Java.Lang.Object
+    public class SslErrorHandler
     {
     }
 
     // Cookies are kept in the host by site and name.
-    public class CookieManager : Java.Lang.Object
+    public class CookieManager
     {
         public static CookieManager Instance = new();
 

@@ -9,7 +9,7 @@ namespace Firebase.Messaging
         public virtual void OnMessageReceived(RemoteMessage message) { }
     }
 
-    public class RemoteMessage(IDictionary<string, string> data, RemoteMessage.Notification notification = null) : Java.Lang.Object
+    public class RemoteMessage(IDictionary<string, string> data, RemoteMessage.Notification notification = null)
     {
         public IDictionary<string, string> Data = data;
 

@@ -12,7 +12,7 @@ namespace Java.Lang
 
 namespace Java.IO
 {
-    public class File(string path) : Java.Lang.Object
+    public class File(string path)
     {
         public string AbsolutePath = path;
     }
@@ -21,7 +21,7 @@ namespace Java.IO
 namespace Java.Net
 {
     // Nothing here is called; the class gives the app's `using Java.Net;` a namespace.
-    public class URL : Java.Lang.Object
+    public class URL
     {
     }
 }

@@ -10,7 +10,7 @@ namespace Android.Gms.Common
         public const int ServiceMissing = 1;
     }
 
-    public class GoogleApiAvailability : Java.Lang.Object
+    public class GoogleApiAvailability
     {
         public static GoogleApiAvailability Instance = new();
 

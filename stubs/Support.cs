@@ -45,7 +45,7 @@ namespace Android.Support.V4.App
     }
 
     // Nothing here is called; the class gives the app's alias a target.
-    public class TaskStackBuilder : Java.Lang.Object
+    public class TaskStackBuilder
     {
     }
 }

@@ -23,6 +23,7 @@ namespace MobileUI.Droid.Tests
 
         public void Dispose() => Directory.Delete(Host.Storage, true);
 
+        protected static string Portal => MainActivity.BaseURL;
         protected WebView Web => Activity.WebView;
         protected bool SplashVisible => Activity.FindViewById<View>(Resource.Id.splash).Visibility == ViewStates.Visible;
         protected string Status => Activity.FindViewById<TextView>(Resource.Id.text).Text;

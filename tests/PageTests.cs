@@ -21,19 +21,16 @@ namespace MobileUI.Droid.Tests
             public void OnCustomViewHidden() => Hidden++;
         }
 
-        [Fact]
-        public void NavigateShowsTheSplashForPortalPagesOnly()
+        [Theory]
+        [InlineData("cases", "https://www.agentportal.example/cases", true)]
+        [InlineData("https://www.agentportal.example/news", "https://www.agentportal.example/news", true)]
+        [InlineData("https://other.example/", "https://other.example/", false)]
+        public void NavigateShowsTheSplashForPortalPagesOnly(string path, string url, bool splash)
         {
             Launch();
             Activity.HideSplash();
-            Js("NavigationInterface", "Navigate", "cases");
-            Assert.Equal((MainActivity.BaseURL + "cases", true), (Web.Url, SplashVisible));
-            Activity.HideSplash();
-            Js("NavigationInterface", "Navigate", MainActivity.BaseURL + "news");
-            Assert.Equal((MainActivity.BaseURL + "news", true), (Web.Url, SplashVisible));
-            Activity.HideSplash();
-            Js("NavigationInterface", "Navigate", "https://other.example/");
-            Assert.Equal(("https://other.example/", false), (Web.Url, SplashVisible));
+            Js("NavigationInterface", "Navigate", path);
+            Assert.Equal((url, splash), (Web.Url, SplashVisible));
         }
 
         [Fact]
@@ -45,46 +42,37 @@ namespace MobileUI.Droid.Tests
             Js("NavigationInterface", "SetStatus", "Loading");
             Assert.True(SplashVisible);
             Js("NavigationInterface", "SetStatus", "Reading configuration");
-            Assert.Equal(MainActivity.BaseURL, Host.Start<MainActivity>().WebView.Url);
+            Assert.Equal(Portal, Host.Start<MainActivity>().WebView.Url);
         }
 
         [Theory]
-        [InlineData("https://other.example/page")]
-        [InlineData("https://www.agentportal.example/userguide/start")]
-        public void OtherSitesAndTheUserGuideOpenInTheBrowser(string url)
+        [InlineData("https://other.example/page", true)]
+        [InlineData("https://www.agentportal.example/userguide/start", true)]
+        [InlineData("https://www.agentportal.example/cases", false)]
+        [InlineData(ConnError, false)]
+        [InlineData("http://devpc:8080/", false)]
+        public void OtherSitesAndTheUserGuideOpenInTheBrowser(string url, bool browser)
         {
             Launch();
-            Assert.True(Web.WebViewClient.ShouldOverrideUrlLoading(Web, new WebResourceRequest(url)));
-            var intent = Host.Intents.Single().Intent;
-            Assert.Equal((Intent.ActionView, url), (intent.Action, intent.Data.ToString()));
-            Assert.Equal("com.torroria.Agent", intent.Extras["com.android.browser.application_id"]);
-            Assert.Equal(new[] { Intent.CategoryBrowsable }, intent.Categories);
-            Assert.Equal(Intro, Web.Url);
-        }
-
-        [Theory]
-        [InlineData("https://www.agentportal.example/cases")]
-        [InlineData(ConnError)]
-        [InlineData("http://devpc:8080/")]
-        public void PortalFileAndDevLinksLoadInTheWebView(string url)
-        {
-            Launch();
-            Assert.False(Web.WebViewClient.ShouldOverrideUrlLoading(Web, new WebResourceRequest(url)));
-            Assert.Equal(url, Web.Url);
-            Assert.Empty(Host.Intents);
+            Assert.Equal(browser, Web.WebViewClient.ShouldOverrideUrlLoading(Web, new WebResourceRequest(url)));
+            Assert.Equal((browser ? Intro : url, browser ? 1 : 0), (Web.Url, Host.Intents.Count));
+            foreach (var (intent, _) in Host.Intents)
+            {
+                Assert.Equal((Intent.ActionView, url, Intent.CategoryBrowsable), (intent.Action, intent.Data.ToString(), intent.Categories.Single()));
+                Assert.Equal("com.torroria.Agent", intent.Extras["com.android.browser.application_id"]);
+            }
         }
 
         [Fact]
         public void FinishedPortalPageKeepsTheLoginAndWarnsOnceOnMobileData()
         {
-            CookieManager.Instance.SetCookie(MainActivity.BaseURL, "un=agent7");
-            CookieManager.Instance.SetCookie(MainActivity.BaseURL, "session=42; path=/");
-            CookieManager.Instance.SetCookie(MainActivity.BaseURL, "pwd=secret");
+            foreach (var cookie in new[] { "un=agent7", "session=42; path=/", "pwd=secret" })
+                CookieManager.Instance.SetCookie(Portal, cookie);
             Launch();
             Assert.Empty(Host.Toasts);
             Host.Network = ConnectivityType.Mobile;
-            Web.LoadUrl(MainActivity.BaseURL);
-            Web.LoadUrl(MainActivity.BaseURL + "cases");
+            Web.LoadUrl(Portal);
+            Web.LoadUrl(Portal + "cases");
             Assert.Equal("un=agent7;pwd=secret;", Helpers.Settings.UserInfo);
             Assert.Equal("Loaded Resources", Status);
             Assert.Equal(new[] { "Mobile data is being used" }, Host.Toasts);
@@ -104,25 +92,25 @@ namespace MobileUI.Droid.Tests
         public void LoadErrorsOnThePortalShowTheErrorPage()
         {
             Launch();
-            var client = Web.WebViewClient;
+            var (client, portal, error) = (Web.WebViewClient, new WebResourceRequest(Portal), new WebResourceResponse("Bad Gateway"));
             client.OnReceivedError(Web, new WebResourceRequest("https://other.example/ad.js"), new WebResourceError("net::ERR_FAILED"));
             Assert.Equal(Intro, Web.Url);
-            client.OnReceivedError(Web, new WebResourceRequest(MainActivity.BaseURL), new WebResourceError("net::ERR_FAILED"));
+            client.OnReceivedError(Web, portal, new WebResourceError("net::ERR_FAILED"));
             Assert.Equal(ConnError, Web.Url);
-            Web.LoadUrl(MainActivity.BaseURL);
-            client.OnReceivedHttpError(Web, new WebResourceRequest(MainActivity.BaseURL), new WebResourceResponse("Bad Gateway"));
+            Web.LoadUrl(Portal);
+            client.OnReceivedHttpError(Web, portal, error);
             Assert.Equal(ConnError, Web.Url);
-            Web.LoadUrl(MainActivity.BaseURL);
+            Web.LoadUrl(Portal);
             Activity.Finish();
-            client.OnReceivedHttpError(Web, new WebResourceRequest(MainActivity.BaseURL), new WebResourceResponse("Bad Gateway"));
-            Assert.Equal(MainActivity.BaseURL, Web.Url);
+            client.OnReceivedHttpError(Web, portal, error);
+            Assert.Equal(Portal, Web.Url);
         }
 
         [Fact]
         public void BackGoesBackInTheWebViewThenLeavesTheActivity()
         {
             Launch();
-            Web.LoadUrl(MainActivity.BaseURL);
+            Web.LoadUrl(Portal);
             Assert.True(Activity.OnKeyDown(Keycode.Back, new KeyEvent()));
             Assert.Equal((Intro, false), (Web.Url, Activity.IsFinishing));
             Activity.OnKeyDown(Keycode.Back, new KeyEvent());
@@ -133,18 +121,24 @@ namespace MobileUI.Droid.Tests
         public void FileChooserHandsThePickedFileToThePage()
         {
             Launch();
-            var page = new Callback();
+            var (page, picked) = (new Callback(), Android.Net.Uri.Parse("content://media/external/images/7"));
             Assert.True(Web.WebChromeClient.OnShowFileChooser(Web, page, new WebChromeClient.FileChooserParams(".png")));
             var (chooser, requestCode) = Host.Intents.Single();
             var intent = (Intent)chooser.Extras[Intent.ExtraIntent];
             Assert.Equal((Intent.ActionGetContent, "image/png", 1), (intent.Action, intent.Type, requestCode));
-            var picked = Android.Net.Uri.Parse("content://media/external/images/7");
             Host.DeliverResult(Activity, Result.Ok, new Intent { Data = picked });
             Assert.Equal(new[] { picked }, page.Value.Instance);
             Web.WebChromeClient.OnShowFileChooser(Web, page, new WebChromeClient.FileChooserParams("pdf"));
-            Assert.Equal("*/pdf", ((Intent)Host.Intents.Last().Intent.Extras[Intent.ExtraIntent]).Type);
+            Assert.Equal("*/pdf", ((Intent)Host.Intents[1].Intent.Extras[Intent.ExtraIntent]).Type);
             Host.DeliverResult(Activity, Result.Canceled, null);
             Assert.Null(page.Value);
+        }
+
+        PermissionRequest AskForMic()
+        {
+            var request = new PermissionRequest(PermissionRequest.ResourceAudioCapture);
+            Web.WebChromeClient.OnPermissionRequest(request);
+            return request;
         }
 
         [Fact]
@@ -152,9 +146,7 @@ namespace MobileUI.Droid.Tests
         {
             Host.Rationale.Add(Manifest.Permission.RecordAudio);
             Launch();
-            var request = new PermissionRequest(PermissionRequest.ResourceAudioCapture);
-            Web.WebChromeClient.OnPermissionRequest(request);
-            Assert.True(request.Denied);
+            Assert.True(AskForMic().Denied);
             Assert.Equal(new[] { "Enable mic in App Settings" }, Host.Toasts);
             Assert.Empty(Host.PermissionRequests);
         }
@@ -165,8 +157,7 @@ namespace MobileUI.Droid.Tests
         public void MicIsAskedForAndTheAnswerGoesToThePage(bool grant)
         {
             Launch();
-            var request = new PermissionRequest(PermissionRequest.ResourceAudioCapture);
-            Web.WebChromeClient.OnPermissionRequest(request);
+            var request = AskForMic();
             var asked = Host.PermissionRequests.Single();
             Assert.Equal((Manifest.Permission.RecordAudio, 2), (asked.Permissions.Single(), asked.RequestCode));
             Host.AnswerPermissions(grant);
@@ -178,9 +169,7 @@ namespace MobileUI.Droid.Tests
         {
             Host.Granted.Add(Manifest.Permission.RecordAudio);
             Launch();
-            var request = new PermissionRequest(PermissionRequest.ResourceAudioCapture);
-            Web.WebChromeClient.OnPermissionRequest(request);
-            Assert.Equal(new[] { PermissionRequest.ResourceAudioCapture }, request.Granted);
+            Assert.Equal(new[] { PermissionRequest.ResourceAudioCapture }, AskForMic().Granted);
         }
 
         [Fact]
