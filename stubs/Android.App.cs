@@ -1,5 +1,4 @@
-// Stand-in for Mono.Android's Android.App: an activity's lifecycle as the host drives it, services,
-// and the notification system, which keeps the channels and notifications the app posts.
+// Stand-in for Mono.Android's Android.App: activity lifecycle, services, notifications kept by the host.
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;

@@ -1,5 +1,4 @@
-// Stand-in for Mono.Android's Android, Android.Content (+PM, Res), Android.OS, Android.Provider and Android.Net:
-// a context that answers from the host's device (SDK level, permissions, network, storage folder) and records what it is asked to start.
+// Stand-in for Mono.Android's Android, Android.Content, Android.OS, Android.Provider and Android.Net, answering from the host's device.
 using Android.Content.PM;
 using Android.Net;
 using StandIn;

@@ -1,6 +1,4 @@
-// Stand-in for Mono.Android's Android.Views, Android.Widget, Android.Graphics, Android.Media, Android.Util and
-// Android.Runtime: views that keep their state, toasts and log lines recorded in the host, and a media scanner
-// that reports each file back. Nothing is drawn: a bitmap keeps the image's bytes undecoded.
+// Stand-in for Mono.Android's Android.Views, Widget, Graphics, Media, Util and Runtime; draws nothing (a bitmap keeps its bytes).
 using Android.Content;
 using StandIn;
 

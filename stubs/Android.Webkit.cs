@@ -1,6 +1,4 @@
-// Stand-in for Mono.Android's Android.Webkit: a WebView that keeps its URL, history and JavaScript interfaces and
-// runs its client's page callbacks. It fetches nothing: an asset is found in the app's Assets folder, a missing one is
-// reported as an error, and any other page's errors are the host's to deliver.
+// Stand-in for Mono.Android's Android.Webkit; it fetches nothing: assets come from the app's Assets folder, other pages' errors from the host.
 using Android.Content;
 using Android.Content.PM;
 using Android.Graphics;

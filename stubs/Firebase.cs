@@ -1,5 +1,4 @@
-// Stand-in for Firebase Messaging (Xamarin.Firebase.Messaging): the service base the app overrides and the message
-// it receives. Delivering a token or a message is calling the service's OnNewToken or OnMessageReceived.
+// Stand-in for Firebase Messaging: a delivery is a call to the service's OnNewToken or OnMessageReceived.
 namespace Firebase.Messaging
 {
     public class FirebaseMessagingService : Android.App.Service

@@ -1,5 +1,4 @@
-// The stand-in Android host, as Robolectric is for Java apps; not part of Android. It holds the device's settings,
-// starts activities through their lifecycle, delivers what Android would deliver, and records what the app did.
+// The stand-in Android host (as Robolectric is for Java apps), not part of Android: the device, activity starts, deliveries, and what the app did.
 using System.Reflection;
 using System.Text;
 using System.Xml.Linq;

@@ -1,5 +1,4 @@
-// Stand-in for Google Play services (Xamarin.GooglePlayServices.Basement's Android.Gms.Common):
-// answers with the host's Host.PlayServices status.
+// Stand-in for Google Play services (Android.Gms.Common), answering with Host.PlayServices.
 using StandIn;
 
 namespace Android.Gms.Common

@@ -1,5 +1,4 @@
-// Replacement for Plugin.Settings (Xam.Plugins.Settings): keeps bool and string values in settings.json in the
-// device's storage folder, read and written on every call, so a value outlives a restart of the program.
+// Replacement for Plugin.Settings: bool and string values in settings.json in the device's storage, read and written on every call.
 using System.Text.Json;
 using Plugin.Settings.Abstractions;
 using StandIn;

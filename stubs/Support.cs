@@ -1,5 +1,4 @@
-// Stand-in for the Android support library (Xamarin.Android.Support.v4's Android.Support.V4.App):
-// permission requests go to the host, compat notifications to the platform's notification manager.
+// Stand-in for the Android support library (Android.Support.V4.App).
 using Android.App;
 using Android.Content;
 using Android.Content.PM;

@@ -30,13 +30,14 @@ namespace MobileUI.Droid.Tests
         }
 
         [Theory]
-        [InlineData(true, "Alert")]
-        [InlineData(false, "Info")]
-        public void NotifyPostsToAlertOnlyForSoundingAlerts(bool playsound, string channel)
+        [InlineData("Alert", true, "Alert")]
+        [InlineData("Alert", false, "Info")]
+        [InlineData("Info", true, "Info")]
+        public void NotifyPostsToAlertOnlyForSoundingAlerts(string type, bool playsound, string channel)
         {
             Launch();
-            Js("NotificationInterface", "Notify", "Alert", "Queue full", "12 waiting", playsound);
-            Assert.Equal((channel, "Alert: Queue full", "12 waiting", null), (Posted.ChannelId, Posted.Title, Posted.Text, Posted.Sound));
+            Js("NotificationInterface", "Notify", type, "Queue full", "12 waiting", playsound);
+            Assert.Equal((channel, type + ": Queue full", "12 waiting", null), (Posted.ChannelId, Posted.Title, Posted.Text, Posted.Sound));
             Assert.Equal("12 waiting", ((Notification.BigTextStyle)Posted.ContentStyle).Text);
             Assert.Equal((Resource.Drawable.no_icon_buildicon, typeof(MainActivity)), (Posted.SmallIcon, Posted.ContentIntent.Intent.Component));
             Assert.Equal(PendingIntentFlags.OneShot, Posted.ContentIntent.Flags);
