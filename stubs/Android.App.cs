@@ -22,9 +22,12 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class IntentFilterAttribute(string[] actions) : Attribute
+    public class IntentFilterAttribute : Attribute
     {
-        public string[] Actions = actions;
+        // The actions stay in the attribute's metadata; nothing here reads them.
+        public IntentFilterAttribute(string[] actions)
+        {
+        }
     }
 
     public enum Result
