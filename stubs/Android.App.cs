@@ -157,8 +157,15 @@ namespace Android.App
         {
             readonly Notification _notification = new();
 
+            public Builder(Context context)
+            {
+            }
+
+            // Android has this constructor from API level 26 on.
             public Builder(Context context, string channelId)
             {
+                if (Host.SdkInt < 26)
+                    throw new MissingMethodException("Notification.Builder(Context, String) needs API level 26");
                 _notification.ChannelId = channelId;
             }
 

@@ -212,7 +212,8 @@ namespace Android.Net
 
         public static Uri Parse(string uriString) => new Uri(uriString);
 
-        public string Host => _uri.Host;
+        // As on Android, a URI without an authority (mailto:, tel:, file:///) has no host.
+        public string Host => _uri.OriginalString.Contains("://") && _uri.Host != "" ? _uri.Host : null;
 
         public override string ToString() => _uri.OriginalString;
     }

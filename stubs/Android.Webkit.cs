@@ -151,11 +151,13 @@ namespace Android.Webkit
     public interface IWebResourceRequest
     {
         Android.Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
-    public class WebResourceRequest(string url) : IWebResourceRequest
+    public class WebResourceRequest(string url, bool isForMainFrame = true) : IWebResourceRequest
     {
         public Android.Net.Uri Url { get; } = Android.Net.Uri.Parse(url);
+        public bool IsForMainFrame => isForMainFrame;
     }
 
     public class WebResourceError(string description)

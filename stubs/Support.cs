@@ -22,8 +22,9 @@ namespace Android.Support.V4.App
 
     public static class NotificationCompat
     {
-        public class Builder(Context context, string channelId) : Notification.Builder(context, channelId)
+        public class Builder : Notification.Builder
         {
+            public Builder(Context context, string channelId) : base(context) => SetChannelId(channelId);
         }
 
         public class BigPictureStyle : Notification.Style

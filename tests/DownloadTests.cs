@@ -59,7 +59,7 @@ namespace MobileUI.Droid.Tests
             Host.SdkInt = 23;
             Host.Granted.Add(Manifest.Permission.WriteExternalStorage);
             Launch();
-            Download("a.txt", "hello");
+            Download("reports/a.txt", "hello");
             Assert.Equal(("hello", "File Saved"), (File.ReadAllText(Saved("a.txt")), Host.Toasts.Single()));
         }
 

@@ -13,7 +13,7 @@ namespace MobileUI.Droid.Tests
     {
         static readonly long[] Pattern = { 200, 200, 200, 200 };
         static readonly string Sound = RingtoneManager.GetDefaultUri(RingtoneType.Notification).ToString();
-        static Notification Posted => Host.Notifications.Posted[0];
+        static Notification Posted => Host.Notifications.Posted.Values.Single();
 
         [Fact]
         public void StartReplacesTheOldChannelsWithAlertAndInfo()
@@ -87,6 +87,15 @@ namespace MobileUI.Droid.Tests
             var body = new Dictionary<string, string> { ["body"] = "Case 12" };
             new MyFirebaseMessagingService().OnMessageReceived(new RemoteMessage(body, new RemoteMessage.Notification("New case", "Case 13")));
             Assert.Equal(("New case", "Case 13"), (Posted.Title, Posted.Text));
+        }
+
+        [Fact]
+        public void EachPushKeepsItsOwnNotificationAlsoWhenItsImageFails()
+        {
+            var service = new MyFirebaseMessagingService();
+            foreach (var n in new[] { "1", "2" })
+                service.OnMessageReceived(new RemoteMessage(new Dictionary<string, string> { ["title"] = "Case", ["body"] = n, ["image"] = "http://localhost:1/case.png" }));
+            Assert.Equal(new[] { "1", "2" }, Host.Notifications.Posted.Values.Select(p => (string)p.ContentIntent.Intent.Extras["body"]));
         }
 
         [Fact]

@@ -51,6 +51,9 @@ namespace MobileUI.Droid.Tests
         [InlineData("https://www.agentportal.example/cases", false)]
         [InlineData(ConnError, false)]
         [InlineData("http://devpc:8080/", false)]
+        [InlineData("https://portal.example/", true)]
+        [InlineData("https://devpc.other.example/", true)]
+        [InlineData("mailto:help@agentportal.example", true)]
         public void OtherSitesAndTheUserGuideOpenInTheBrowser(string url, bool browser)
         {
             Launch();
@@ -98,6 +101,8 @@ namespace MobileUI.Droid.Tests
             client.OnReceivedError(Web, portal, new WebResourceError("net::ERR_FAILED"));
             Assert.Equal(ConnError, Web.Url);
             Web.LoadUrl(Portal);
+            client.OnReceivedHttpError(Web, new WebResourceRequest(Portal + "favicon.ico", false), error);
+            Assert.Equal(Portal, Web.Url);
             client.OnReceivedHttpError(Web, portal, error);
             Assert.Equal(ConnError, Web.Url);
             Web.LoadUrl(Portal);
@@ -128,8 +133,9 @@ namespace MobileUI.Droid.Tests
             Assert.Equal((Intent.ActionGetContent, "image/png", 1), (intent.Action, intent.Type, requestCode));
             Host.DeliverResult(Activity, Result.Ok, new Intent { Data = picked });
             Assert.Equal(new[] { picked }, page.Value.Instance);
-            Web.WebChromeClient.OnShowFileChooser(Web, page, new WebChromeClient.FileChooserParams("pdf"));
-            Assert.Equal("*/pdf", ((Intent)Host.Intents[1].Intent.Extras[Intent.ExtraIntent]).Type);
+            Web.WebChromeClient.OnShowFileChooser(Web, page, new WebChromeClient.FileChooserParams("image/*"));
+            Web.WebChromeClient.OnShowFileChooser(Web, page, new WebChromeClient.FileChooserParams(""));
+            Assert.Equal(new[] { "image/*", "*/*" }, Host.Intents.Skip(1).Select(i => ((Intent)i.Intent.Extras[Intent.ExtraIntent]).Type));
             Host.DeliverResult(Activity, Result.Canceled, null);
             Assert.Null(page.Value);
         }

@@ -67,7 +67,7 @@ namespace MobileUI.Droid
                 channel = AlertChannel;
             }
             Notification.Builder builder =
-            new Notification.Builder(_context, channel)
+            ((int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(_context, channel) : new Notification.Builder(_context))
                     .SetContentIntent(pendingIntent)
                     .SetContentTitle(type + ": " + title)
                     .SetContentText(text)
@@ -224,7 +224,7 @@ namespace MobileUI.Droid
                 {
                     try
                     {
-                        string path = System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, filename);
+                        string path = System.IO.Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, System.IO.Path.GetFileName(filename));
                         using (var stream = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.Write))
                         {
                             foreach (var p in d.Contents)

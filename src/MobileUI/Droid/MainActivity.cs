@@ -137,7 +137,7 @@ namespace MobileUI.Droid
                             i = i.SetType("image/png");
                             break;
                         default:
-                            i = i.SetType("*/" + t);
+                            i = i.SetType(t.Contains("/") ? t : "*/*");
                             break;
                     }
                 }
@@ -166,9 +166,9 @@ namespace MobileUI.Droid
             public override bool ShouldOverrideUrlLoading(WebView view, IWebResourceRequest req)
             {
                 var url = req.Url.ToString();
-                var host = req.Url.Host.ToLowerInvariant();
+                var host = req.Url.Host?.ToLowerInvariant();
                 //keep in activity:
-                if (!url.StartsWith("file:") && !BaseURL.Contains(host) && !host.Contains("devpc") || (url.IndexOf("/userguide")!=-1))
+                if (!url.StartsWith("file:") && host != Android.Net.Uri.Parse(BaseURL).Host && host != "devpc" || (url.IndexOf("/userguide")!=-1))
                 {
                     Intent intent = new Intent(Intent.ActionView, req.Url);
                     intent.PutExtra("com.android.browser.application_id",
@@ -244,7 +244,8 @@ namespace MobileUI.Droid
 
             public override void OnReceivedHttpError(WebView view, IWebResourceRequest req, WebResourceResponse resp)
             {
-                ProcessLoadError(view, resp.ReasonPhrase);
+                if (req.IsForMainFrame)
+                    ProcessLoadError(view, resp.ReasonPhrase);
                 base.OnReceivedHttpError(view, req, resp);
             }
 

@@ -15,6 +15,8 @@ namespace MobileUI.Droid
     [IntentFilter(new[] { "com.google.firebase.INSTANCE_ID_EVENT" })]
     public class MyFirebaseMessagingService: FirebaseMessagingService
     {
+        static int _notificationId = System.Environment.TickCount; //from the uptime, so no restart reuses an id
+
         public override void OnNewToken(string p0)
         {
             AppPreferences.FirebaseToken = p0;
@@ -50,7 +52,7 @@ namespace MobileUI.Droid
                 intent.PutExtra(key, data[key]);
             }
 
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent, PendingIntentFlags.OneShot);
+            var pendingIntent = PendingIntent.GetActivity(this, ++_notificationId, intent, PendingIntentFlags.OneShot);
 
             var builder = new NotificationCompat.Builder(this, NotificationInterface.AlertChannel)
                      .SetContentTitle(title)
@@ -72,7 +74,7 @@ namespace MobileUI.Droid
             }
 
             var notificationManager = NotificationManagerCompat.From(this);
-            notificationManager.Notify(0, builder.Build());
+            notificationManager.Notify(_notificationId, builder.Build());
         }
 
         private Bitmap GetImageBitmapFromUrl(string url)
@@ -81,10 +83,17 @@ namespace MobileUI.Droid
 
             using (var webClient = new WebClient())
             {
-                var imageBytes = webClient.DownloadData(url);
-                if (imageBytes != null && imageBytes.Length > 0)
+                try
                 {
-                    imageBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+                    var imageBytes = webClient.DownloadData(url);
+                    if (imageBytes != null && imageBytes.Length > 0)
+                    {
+                        imageBitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+                    }
+                }
+                catch (WebException)
+                {
+                    //unreachable image: the notification goes without it
                 }
             }
             return imageBitmap;
