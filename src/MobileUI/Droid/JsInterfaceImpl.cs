@@ -84,10 +84,10 @@ namespace MobileUI.Droid
                 builder.SetSound(RingtoneManager.GetDefaultUri(RingtoneType.Notification));
                 builder.SetVibrate(new long[] { 200, 200, 200, 200 });
             }
-            var stags = _context.GetSystemService(Context.NotificationService) as NotificationManager;
+            var notificationManager = _context.GetSystemService(Context.NotificationService) as NotificationManager;
 
             var notification = builder.Build();
-            stags?.Notify(0, notification);
+            notificationManager?.Notify(0, notification);
 
         }
 
@@ -205,10 +205,10 @@ namespace MobileUI.Droid
                             break;
                     }
                     values.Put(MediaStore.MediaColumns.MimeType, contentType);
-                    var imageUri = resolver.Insert(contentUri, values);
+                    var downloadUri = resolver.Insert(contentUri, values);
                     try
                     {
-                        var stream = resolver.OpenOutputStream(imageUri);
+                        var stream = resolver.OpenOutputStream(downloadUri);
                         foreach (var pk in d.Contents)
                         {
                             stream.Write(pk, 0, pk.Length);

@@ -42,7 +42,7 @@ namespace MobileUI.Droid
         {
             readonly MainActivity _activity;
 
-            private IValueCallback message;
+            private IValueCallback _filePathCallback;
             
             public override void OnPermissionRequest(PermissionRequest req)
             {
@@ -120,7 +120,7 @@ namespace MobileUI.Droid
 
             public override bool OnShowFileChooser(WebView webView, IValueCallback filePathCallback, FileChooserParams fileChooserParams)
             {
-                message = filePathCallback;
+                _filePathCallback = filePathCallback;
                 var accept = fileChooserParams.GetAcceptTypes();
                 var i = new Intent();
                 foreach (var t in accept)
@@ -150,8 +150,8 @@ namespace MobileUI.Droid
             {
                 if (requestCode == PICK_FILE_REQUEST)
                 {
-                    message.OnReceiveValue(FileChooserParams.ParseResult((int)resultCode, data));
-                    message = null;
+                    _filePathCallback.OnReceiveValue(FileChooserParams.ParseResult((int)resultCode, data));
+                    _filePathCallback = null;
                 }
             }
         }
@@ -295,7 +295,7 @@ namespace MobileUI.Droid
         const string TAG = "MainActivity";
         private DownloaderInterface _di;
         private const int PICK_FILE_REQUEST = 1;
-        private Action<int, Android.App.Result, Intent> _resultCallbackvalue;
+        private Action<int, Android.App.Result, Intent> _resultCallback;
 
         protected override void OnCreate(Bundle savedInstanceState)
         {
@@ -391,8 +391,8 @@ namespace MobileUI.Droid
         protected override void OnActivityResult(int requestCode, Android.App.Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
-            _resultCallbackvalue?.Invoke(requestCode, resultCode, data);
-            _resultCallbackvalue = null;
+            _resultCallback?.Invoke(requestCode, resultCode, data);
+            _resultCallback = null;
         }
 
         public override void OnConfigurationChanged(Android.Content.Res.Configuration newConfig)
@@ -413,7 +413,7 @@ namespace MobileUI.Droid
 
         public void StartActivity(Intent intent, int requestCode, Action<int, Android.App.Result, Intent> resultCallback)
         {
-            _resultCallbackvalue = resultCallback;
+            _resultCallback = resultCallback;
             StartActivityForResult(intent, requestCode);
         }
 

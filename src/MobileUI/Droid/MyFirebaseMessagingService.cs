@@ -17,10 +17,10 @@ namespace MobileUI.Droid
     {
         static int _notificationId = System.Environment.TickCount; //from the uptime, so no restart reuses an id
 
-        public override void OnNewToken(string p0)
+        public override void OnNewToken(string token)
         {
-            AppPreferences.FirebaseToken = p0;
-            base.OnNewToken(p0);
+            AppPreferences.FirebaseToken = token;
+            base.OnNewToken(token);
         }
 
         public override void OnMessageReceived(RemoteMessage message)
