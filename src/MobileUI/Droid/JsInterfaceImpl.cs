@@ -148,7 +148,7 @@ namespace MobileUI.Droid
         {
             if ((int) Build.VERSION.SdkInt >= 29)
                 return true;
-            if (Convert.ToInt32(Build.VERSION.SdkInt) >= 23)
+            if ((int)Build.VERSION.SdkInt >= 23)
             {
                 if (_context.CheckSelfPermission(Android.Manifest.Permission.WriteExternalStorage) ==
                     Android.Content.PM.Permission.Granted)
@@ -217,7 +217,7 @@ namespace MobileUI.Droid
                     }
                     catch (System.Exception ex)
                     {
-                        result = (ex.Message).ToString();
+                        result = ex.Message;
                     }
                 }
                 else
@@ -236,7 +236,7 @@ namespace MobileUI.Droid
                     }
                     catch (System.Exception ex)
                     {
-                        result = (ex).ToString();
+                        result = ex.ToString();
                     }
                 }
                 
@@ -254,8 +254,7 @@ namespace MobileUI.Droid
             var d = _downloads.FirstOrDefault(p => p.Filename == filename);
             if (d != null)
             {
-                var res = System.Text.Encoding.GetEncoding(1252).GetBytes(packet);
-                d.Contents.Add(res);
+                d.Contents.Add(System.Text.Encoding.GetEncoding(1252).GetBytes(packet));
             }
         }
     }

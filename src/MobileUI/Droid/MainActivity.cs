@@ -52,7 +52,7 @@ namespace MobileUI.Droid
                     switch (perm)
                     {
                         case PermissionRequest.ResourceAudioCapture:
-                            if (((Context)_activity).CheckSelfPermission(perm) != Android.Content.PM.Permission.Granted)
+                            if (_activity.CheckSelfPermission(perm) != Android.Content.PM.Permission.Granted)
                             {
                                 string[] permissions = { Android.Manifest.Permission.RecordAudio };
                                 if (ActivityCompat.ShouldShowRequestPermissionRationale(_activity, Android.Manifest.Permission.RecordAudio))
@@ -177,7 +177,7 @@ namespace MobileUI.Droid
                     view.Context.StartActivity(intent);
                     return true;
                 }
-                view.LoadUrl(req.Url.ToString());
+                view.LoadUrl(url);
                 return false;
 
             }

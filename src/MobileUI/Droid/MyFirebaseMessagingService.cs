@@ -36,8 +36,8 @@ namespace MobileUI.Droid
                 messageTitle = data["title"];
             }
             else if(notification!=null) { 
-                messageBody = message.GetNotification().Body;
-                messageTitle = message.GetNotification().Title;
+                messageBody = notification.Body;
+                messageTitle = notification.Title;
             }
             
 			this.SendNotification(messageTitle, messageBody, message.Data);
