@@ -158,7 +158,7 @@ namespace MobileUI.Droid
                 ActivityCompat.RequestPermissions((Activity) _context, new[]
                 {
                     Android.Manifest.Permission.WriteExternalStorage
-                }, 1);
+                }, MainActivity.DOWNLOAD_PERMISSION_REQUEST_CODE);
                 return false;
             }
             return true;

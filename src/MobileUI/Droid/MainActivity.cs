@@ -62,7 +62,7 @@ namespace MobileUI.Droid
                                 }
                                 else
                                 {
-                                    ActivityCompat.RequestPermissions(_activity, permissions, 2);
+                                    ActivityCompat.RequestPermissions(_activity, permissions, AUDIO_PERMISSION_REQUEST_CODE);
                                 }
                             }
                             else
